@@ -1,0 +1,39 @@
+using UnityEngine;
+namespace GALMEZA.Plugins.Splunk.Dummy
+{
+    public class DummySplunkBehavior : ISplunkBehavior
+    {
+        public void InitAndStartSession(string apiKey, bool enableDebug)
+        {
+            Debug.Log("Dummy start session.");
+        }
+
+        public void CreateCrash()
+        {
+
+        }
+
+        public void LogException(string stackTrace)
+        {
+
+        }
+
+        public void StartSession()
+        {
+
+        }
+
+        public void StopSession()
+        {
+
+        }
+
+        public void LogException(string msg, string cause)
+        {
+        }
+
+        public void SetUserID(string info)
+        {
+        }
+    }
+}
