@@ -1,3 +1,4 @@
+using Core.Utilitys;
 using UnityEngine;
 
 public class Bomb : MonoBehaviour

@@ -247,7 +247,16 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
 
     private void ReceiveCallback(IAsyncResult AR)
     {
-        int recieved = _clientSocket.EndReceive(AR);
+        int recieved = 0;
+        try
+        {
+            recieved = _clientSocket.EndReceive(AR);
+        }
+        catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
+        {
+            // The pending receive ends with an error once EndGame closes the socket.
+            Debug.Log(ex.Message);
+        }
         if (recieved <= 0)
         {
             return;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using GALMEZA.Services.Analytics;
-using GALMEZA.Services.Analytics.Providers.UnityAnalytics.Types;
 
 namespace Core
 {

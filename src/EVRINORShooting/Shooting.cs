@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Newtonsoft.Json;
+using Core.Utilitys;
 
 namespace EVRINORShooting
 {

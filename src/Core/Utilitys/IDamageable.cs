@@ -1,0 +1,7 @@
+namespace Core.Utilitys
+{
+    public interface IDamageable
+    {
+        void Damage(float damageTaken);
+    }
+}
