@@ -30,8 +30,13 @@ public abstract class EngineTest : IDisposable
 
     protected bool Logged(string text)
     {
+        return Times(text) > 0;
+    }
+
+    protected int Times(string text)
+    {
         lock (Logs)
-            return Logs.Any(l => l.Contains(text));
+            return Logs.Count(l => l.Contains(text));
     }
 
     public void Dispose()

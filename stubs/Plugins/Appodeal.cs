@@ -1,6 +1,6 @@
-// Stand-in for the Appodeal ads SDK: no network and no real ads. cache marks ad types loaded, show
-// logs the ad that it shows (which is then no longer loaded) and, for a rewarded video, calls the
-// listener as the SDK would.
+// Stand-in for the Appodeal ads SDK: no network and no real ads. initialize starts with nothing
+// loaded, cache marks ad types loaded (and they stay loaded, as with the SDK's automatic caching),
+// show logs the ad that it shows and, for a rewarded video, calls the listener as the SDK would.
 using System.Linq;
 using AppodealAds.Unity.Common;
 using UnityEngine;
@@ -33,7 +33,7 @@ namespace AppodealAds.Unity.Api
         public static void setTesting(bool test) { }
         public static void setLogging(bool logging) { }
         public static void confirm(int adTypes) { }
-        public static void initialize(string appKey, int adTypes) { }
+        public static void initialize(string appKey, int adTypes) { _loaded = 0; }
         public static void setRewardedVideoCallbacks(IRewardedVideoAdListener listener) { _listener = listener; }
 
         public static void cache(int adTypes)
@@ -51,7 +51,6 @@ namespace AppodealAds.Unity.Api
                 .FirstOrDefault(t => (adTypes & t & _loaded) != 0);
             if (type == 0)
                 return false;
-            _loaded &= ~type;
             Debug.Log("Appodeal: showing " + Name(type));
             if (type == REWARDED_VIDEO && _listener != null)
             {
