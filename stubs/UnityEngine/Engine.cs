@@ -211,9 +211,9 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get { return (float)Clock.Elapsed.TotalSeconds; } }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
-    public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
+    public enum RuntimePlatform { LinuxPlayer, Android }
 
     public static class Application
     {

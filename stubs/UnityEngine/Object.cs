@@ -79,8 +79,6 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -96,7 +94,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return _activeSelf; } }
 
         public bool activeInHierarchy
@@ -141,19 +138,14 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component
         {
-            return (T)AddComponent(typeof(T));
-        }
-
-        public Component AddComponent(Type type)
-        {
-            Component c = Attach(type);
+            Component c = Attach(typeof(T));
             if (c is MonoBehaviour b && activeInHierarchy)
             {
                 b.Wake();
                 if (b.enabled && !b.destroyed)
                     b.Call("OnEnable");
             }
-            return c;
+            return (T)c;
         }
 
         internal Component Attach(Type type)
@@ -209,7 +201,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
-        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+        public string tag { get { return gameObject.tag; } }
 
         public bool CompareTag(string tag) { return gameObject.tag == tag; }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
@@ -323,7 +315,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
@@ -354,7 +346,6 @@ namespace UnityEngine
         public Transform root { get { return _parent == null ? this : _parent.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.GetEnumerator(); }
 
         /// <summary>The direct child of that name.</summary>
         public Transform FindChild(string childName)
