@@ -56,16 +56,12 @@ namespace UnityEngine
         {
             frames++;
             StartNew();
-            foreach (MonoBehaviour b in Behaviours())
-                if (b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy)
-                    b.Call("FixedUpdate");
+            Broadcast("FixedUpdate");
             Physics.Simulate(Time.fixedDeltaTime);
             fixedSteps++;
             RunRoutines(true);
             StartNew();
-            foreach (MonoBehaviour b in Behaviours())
-                if (b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy)
-                    b.Call("Update");
+            Broadcast("Update");
             RunRoutines(false);
             foreach (Invocation inv in Invokes.ToList())
             {
@@ -88,6 +84,14 @@ namespace UnityEngine
                     DestroyNow(pending.Key);
                 }
             }
+        }
+
+        /// <summary>Calls that method on every started, enabled behaviour of the live objects.</summary>
+        static void Broadcast(string method)
+        {
+            foreach (MonoBehaviour b in Behaviours())
+                if (b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy)
+                    b.Call(method);
         }
 
         static void StartNew()

@@ -120,9 +120,7 @@ namespace UnityEngine
             {
                 if (active)
                 {
-                    b.Wake();
-                    if (b.enabled && !b.destroyed)
-                        b.Call("OnEnable");
+                    b.Activate();
                 }
                 else
                 {
@@ -140,11 +138,7 @@ namespace UnityEngine
         {
             Component c = Attach(typeof(T));
             if (c is MonoBehaviour b && activeInHierarchy)
-            {
-                b.Wake();
-                if (b.enabled && !b.destroyed)
-                    b.Call("OnEnable");
-            }
+                b.Activate();
             return (T)c;
         }
 
@@ -251,12 +245,16 @@ namespace UnityEngine
     {
         internal bool awoken, started;
 
-        internal void Wake()
+        /// <summary>Awake on the first activation, then OnEnable while enabled.</summary>
+        internal void Activate()
         {
-            if (awoken)
-                return;
-            awoken = true;
-            Call("Awake");
+            if (!awoken)
+            {
+                awoken = true;
+                Call("Awake");
+            }
+            if (enabled && !destroyed)
+                Call("OnEnable");
         }
 
         /// <summary>Calls the most derived method of that name, private ones included; an exception is logged.</summary>
