@@ -119,6 +119,8 @@ public class Tank_Scr : TankMain_Scr
     {
         if (_isWin)
         {
+            if (!_isPlayer)
+                return;
             _socketScr.ShowStat();
             // Needs progressTest to have been found by IndicateProgress in an earlier step.
             GameObject.FindGameObjectWithTag("FinalTime").GetComponent<Text>().text = progressTest.text + "\n" +textTime.text;

@@ -210,6 +210,26 @@ public class RaceTests : EngineTest
     }
 
     [Fact]
+    public void Win_ByABot_ThrowsNothing_AndOnlyThePlayersOwnFinishShowsTheStatistic()
+    {
+        RaceScene scene = StartedRace();
+        Tank_Scr player = Tank(11);
+        Tank_Scr bot = Parked(22, Vector3.zero);
+        foreach (Tank_Scr tank in new[] { bot, player })
+            for (int i = 0; i < RaceScene.CHECKPOINTS; i++)
+            {
+                Assert.False(scene.Statistic.activeSelf);
+                tank.transform.position = scene.RaceManager.GetPoint(i).position;
+                EngineLoop.Step();
+            }
+        EngineLoop.Run(1);
+        Assert.True(bot.GetWin());
+        Assert.False(Logged("Exception"));
+        Assert.True(scene.Statistic.activeSelf);
+        Assert.Matches(@"^[1-4]/4\n\d+(\.\d)?$", scene.FinalTime.text);
+    }
+
+    [Fact]
     public void Checkpoints_IgnoreOutOfOrderPasses_AndWrapTheIndex()
     {
         RaceScene scene = StartedRace();
