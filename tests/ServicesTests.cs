@@ -142,6 +142,12 @@ public class ServicesTests : EngineTest
         Assert.True(Logged("category=Scene action=Bot label=BotKilledBotOnTrack 3 value=1"));
         Assert.True(Logged("category=Scene action=Bot label=BotInTankKilledBot 22 value=1"));
         Assert.True(Logged("category=Scene action=Bot label=BotKilledBotInTank 33 value=1"));
+        EventManager.Instance.RaisePlayerActivatePowerUp("2", "3", "11");
+        Assert.True(Logged("category=Scene action=Player label=PlayerActivatedPowerUpOnTrack 2 value=1"));
+        Assert.True(Logged("category=Scene action=Player label=PlayerActivatedPowerUp 3 value=1"));
+        Assert.True(Logged("category=Scene action=Player label=PlayerActivatedPowerUpInTank 11 value=1"));
+        analytics.LogEvent("Menu");
+        Assert.True(Logged("GA event: category=Menu action= label= value=1 "));
     }
 
     [Fact]
@@ -151,11 +157,9 @@ public class ServicesTests : EngineTest
         behavior.LogEvent("Bare", null);
         behavior.LogTiming("Wait", 5, new Dictionary<string, string>());
         behavior.LogTransaction(null);
-        behavior.LogEvent("Title only");
         Assert.True(Logged("GA event: category=Bare action= label= value=1 "));
         Assert.True(Logged("GA timing: category=Wait variable= time=5 label="));
         Assert.True(Logged("GA item: transaction= name= sku= price=0 quantity=1 category= currency="));
-        Assert.False(Logged("Title only"));
         Assert.Throws<FormatException>(() => behavior.LogEvent("Bad", new Dictionary<string, string> { { "value", "many" } }));
     }
 
@@ -191,9 +195,15 @@ public class ServicesTests : EngineTest
         android.InitAndStartSession("KEY", false);
         android.LogException("boom", "because");
         android.SetUserID("player1");
+        android.LogException("trace");
+        android.StartSession();
+        android.StopSession();
         Assert.True(Logged("com.splunk.mint.Mint.initAndStartSession(com.unity3d.player.UnityPlayer.currentActivity.getApplicationContext(), \"KEY\")"));
         Assert.True(Logged("com.splunk.mint.Mint.flush()"));
         Assert.True(Logged("com.splunk.mint.Mint.logException(new java.lang.Exception(\"boom\", new java.lang.Throwable(\"because\")))"));
         Assert.True(Logged("com.splunk.mint.Mint.setUserIdentifier(\"player1\")"));
+        Assert.True(Logged("com.splunk.mint.Mint.logException(new java.lang.Exception(\"trace\"))"));
+        Assert.True(Logged("com.splunk.mint.Mint.startSession(com.unity3d.player.UnityPlayer.currentActivity.getApplicationContext())"));
+        Assert.True(Logged("com.splunk.mint.Mint.closeSession(com.unity3d.player.UnityPlayer.currentActivity.getApplicationContext())"));
     }
 }

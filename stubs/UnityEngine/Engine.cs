@@ -206,13 +206,11 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly Stopwatch Clock = Stopwatch.StartNew();
-
         public static float fixedDeltaTime { get { return 0.02f; } }
         public static float deltaTime { get { return fixedDeltaTime; } }
         public static float time { get { return (float)(EngineLoop.frames * 0.02); } }
         public static float timeSinceLevelLoad { get { return time - EngineLoop.levelLoadTime; } }
-        public static float realtimeSinceStartup { get { return (float)Clock.Elapsed.TotalSeconds; } }
+        public static float realtimeSinceStartup { get { return (float)(DateTime.Now - Process.GetCurrentProcess().StartTime).TotalSeconds; } }
     }
 
     public enum LogType { Error, Warning, Log, Exception }

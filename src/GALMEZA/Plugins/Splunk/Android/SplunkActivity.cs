@@ -90,12 +90,9 @@ namespace GALMEZA.Plugins.Splunk.Android
             SplunkActivity.GetSplunkClass().CallStatic("flush");
         }
 
-        /// <summary>
-        /// A stack trace alone is not forwarded; only the message-and-cause overload reaches the
-        /// reporter.
-        /// </summary>
         public void LogException(string stackTrace)
         {
+            SplunkActivity.GetSplunkClass().CallStatic("logException", SplunkActivity.GetJavaExceptionObj(stackTrace));
         }
 
         public void LogException(string msg, string cause)
@@ -110,10 +107,12 @@ namespace GALMEZA.Plugins.Splunk.Android
 
         public void StartSession()
         {
+            SplunkActivity.GetSplunkClass().CallStatic("startSession", SplunkActivity.GetAppContext());
         }
 
         public void StopSession()
         {
+            SplunkActivity.GetSplunkClass().CallStatic("closeSession", SplunkActivity.GetAppContext());
         }
     }
 }

@@ -14,6 +14,7 @@ namespace GALMEZA.Services.Analytics.Behaviors
         // more is https://developers.google.com/analytics/devguides/collection/android/v4/events
         public   void LogEvent(string title)
         {
+            LogEvent(title, null);
         }   
         
         public  void LogEvent(string title, Dictionary<string, string> parameters)
