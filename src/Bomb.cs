@@ -15,8 +15,9 @@ public class Bomb : MonoBehaviour
         var d = c.GetComponentInParent<IDamageable>();
         // Something without IDamageable still sets off the bomb when its root has an active "Ball"
         // child; any other contact is ignored.
+        Transform ball = c.transform.root.FindChild("Ball");
         if ((d == null) &&
-           (!c.transform.root.FindChild("Ball").gameObject.activeSelf))
+           (ball == null || !ball.gameObject.activeSelf))
             return;
         // The explosion effect is destroyed after _explLifeTime, independently of the bomb, which
         // is removed at once.

@@ -215,6 +215,7 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         catch (SocketException ex)
         {
             Debug.Log(ex.Message);
+            return;
         }
         _clientSocket.BeginReceive(_recieveBuffer, 0, _recieveBuffer.Length, SocketFlags.None, ReceiveCallback, null);
     }
@@ -240,7 +241,15 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
     {
         if(_clientSocket != null)
         {
-            _clientSocket.Shutdown(SocketShutdown.Both);
+            // A socket that never connected, or whose peer dropped, can't shut down; it still closes.
+            try
+            {
+                _clientSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (SocketException ex)
+            {
+                Debug.Log(ex.Message);
+            }
             _clientSocket.Close();
         }
     }
@@ -360,25 +369,26 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         if (inputCommand == 1 /* GetLocation */)
         {
             byte _numOpponent = cmdData[1];
-            if (!_tanksDict.TryGetValue(_numOpponent, out _gettedGO)) // Проверка, если бот не создан
-            {
-                UnityThreadHelper.Dispatcher.Dispatch(
-                    () =>
+            // The tanks and their states are read and changed on the main thread alone.
+            UnityThreadHelper.Dispatcher.Dispatch(
+                () =>
+                {
+                    if (!_tanksDict.TryGetValue(_numOpponent, out _gettedGO)) // Проверка, если бот не создан
                     {
                         CreateOpponent(_numOpponent, cmdData);
-                    });
-            }
-            else
-            {
-                if (cmdData.Length > 4) // Если длина массива вообще норм, иначе - баг 
-                {
-                    _masterObjectsDict[_numOpponent] = ByteArrayToObjectBytes(cmdData, 4);
-                }
-                else
-                {
-                    Debug.Log("location length = null :(");
-                }
-            }
+                    }
+                    else
+                    {
+                        if (cmdData.Length > 4) // Если длина массива вообще норм, иначе - баг 
+                        {
+                            _masterObjectsDict[_numOpponent] = ByteArrayToObjectBytes(cmdData, 4);
+                        }
+                        else
+                        {
+                            Debug.Log("location length = null :(");
+                        }
+                    }
+                });
         }
         else if (inputCommand == 2 /* GetRegistered */)
         {

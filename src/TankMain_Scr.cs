@@ -286,8 +286,8 @@ public abstract class TankMain_Scr : MonoBehaviour, IDamageable
         Destroy(Instantiate(_destroyedPref, _selfTrans.position, _selfTrans.rotation), 3.0f);
         if (_isMove)
         {
-            // Damage(-100) restores full health (capped at 100) before the respawn.
-            Damage(-100.0f);
+            // Heals by what is missing, so health is back at 100 before the respawn, even below 0.
+            Damage(_health - 100.0f);
             ReturnToStart();
         }
         yield return new WaitForSeconds(3.0f);

@@ -307,7 +307,7 @@ public class Tank_Scr : TankMain_Scr
         _isDie = masterObject.IsDie;
         _isGhost = masterObject.IsGhost;
         _isPowerUp = masterObject.IsPowerUp;
-        _classOfPowerUp = masterObject.PowerUpType;
+        SetPowerUp(masterObject.PowerUpType);
     }
     
 }

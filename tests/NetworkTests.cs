@@ -105,10 +105,12 @@ public class NetworkTests : EngineTest
         return peer.Read(3).Skip(1).ToArray();
     }
 
-    /// <summary>A location command of tank id with a 40-byte state at the given position (in tenths).</summary>
-    private static byte[] Location(byte[] room, byte id, short x, short z)
+    /// <summary>A location command of tank id with a 40-byte state at the given position (in tenths), using that power-up.</summary>
+    private static byte[] Location(byte[] room, byte id, short x, short z, byte powerUp = 0)
     {
         byte[] payload = new byte[40];
+        payload[38] = powerUp;
+        payload[39] = powerUp > 0 ? (byte)1 : (byte)0;
         SocketConnect_Scr.shortToBytes(x).CopyTo(payload, 0);
         SocketConnect_Scr.shortToBytes(5).CopyTo(payload, 2);
         SocketConnect_Scr.shortToBytes(z).CopyTo(payload, 4);
@@ -143,12 +145,18 @@ public class NetworkTests : EngineTest
                 return remote.transform.position.z > 29;
             }, 20));
             Assert.InRange(remote.transform.position.x, -2.1f, -1.9f);
+            other.Send(Location(joined, 22, -20, 300, (byte)TankMain_Scr.PowerUps.Shield));
+            Assert.True(Until(() => remote.transform.FindChild("Shield").gameObject.activeSelf));
 
             scene.Socket.EndGame();
             EngineLoop.Step();
             Assert.Equal(0, Count("Tank"));
             Assert.False(Field<Socket>(scene.Socket, "_clientSocket").Connected);
         }
+
+        Race(0, FreePort()).Socket.StartGame();
+        scene.Socket.EndGame();
+        Assert.Throws<ObjectDisposedException>(() => Field<Socket>(scene.Socket, "_clientSocket").Available);
     }
 
     [Fact]
@@ -177,6 +185,13 @@ public class NetworkTests : EngineTest
         Assert.Equal(-5L, SocketConnect_Scr.bytesToLong(SocketConnect_Scr.longToBytes(-5)));
         Assert.Equal(-70000, SocketConnect_Scr.bytesToInt(SocketConnect_Scr.intToBytes(-70000)));
         Assert.Equal((short)-1234, SocketConnect_Scr.bytesToShort(SocketConnect_Scr.shortToBytes(-1234)));
+
+        Race().Socket.StartGameOffline();
+        byte[] relayed = new byte[] { 1, 22 }.Concat(Location(new byte[8], 22, -20, 300).Skip(12)).ToArray();
+        Call(scene.Socket, "GetBytes", (byte)1, relayed);
+        Assert.Equal(0, scene.Socket.Receiving(22).PositionZ);
+        EngineLoop.Step();
+        Assert.Equal(300, scene.Socket.Receiving(22).PositionZ);
     }
 
     [Fact]

@@ -111,6 +111,12 @@ public class PowerUpTests : EngineTest
         player.ActivatePowerUp();
         GameObject bomb = GameObject.Find("Bomb(Clone)");
         Assert.Equal(plantPoint, bomb.transform.position);
+        GameObject crate = RaceScene.Create("Crate", plantPoint);
+        RaceScene.Box(crate, Vector3.one);
+        crate.AddComponent<Rigidbody>().isKinematic = true;
+        EngineLoop.Step();
+        Assert.False(Logged("Exception"));
+        Assert.True(bomb != null);
         bot.transform.position = bomb.transform.position;
         EngineLoop.Step();
         Assert.Equal(80, Field<float>(bot, "_health"));

@@ -258,7 +258,7 @@ public class RaceTests : EngineTest
         Assert.Equal(0.4f, scene.HealthBar.localScale.x, 3);
 
         player.transform.position = new Vector3(-6, 0.5f, 100);
-        player.Damage(40);
+        player.Damage(70);
         EngineLoop.Step();
         Assert.Equal(1, Count("Explosion"));
         Assert.Equal(100, Field<float>(player, "_health"));

@@ -35,16 +35,19 @@ public class ServicesTests : EngineTest
         ads.OnRewardRecieved += onReward;
         ads.ShowRewardedVideo(AdvertiseService.RewardType.CoinsByAD);
         EngineLoop.Run(0.1f);
+        ads.onRewardedVideoClosed();
+        EngineLoop.Step();
         ads.OnRewardRecieved -= onReward;
         Assert.Equal(100, Wallet.Gold);
         Assert.Equal(AdvertiseService.RewardType.CoinsByAD, received);
 
         Assert.True(ads.ShowSkipableAds());
-        Assert.Equal(2, Times("Appodeal: showing INTERSTITIAL"));
+        Assert.Equal(1, Times("Appodeal: showing INTERSTITIAL"));
         ads.ShowNonSkipableAds();
         EngineLoop.Step();
-        Assert.Equal(2, Times("Appodeal: showing REWARDED_VIDEO"));
-        Assert.Equal(200, Wallet.Gold);
+        Assert.Equal(1, Times("Appodeal: showing NON_SKIPPABLE_VIDEO"));
+        Assert.Equal(1, Times("Appodeal: showing REWARDED_VIDEO"));
+        Assert.Equal(100, Wallet.Gold);
     }
 
     [Fact]

@@ -31,6 +31,7 @@ namespace Advertise
         }
 
         private bool _getReward;
+        private bool _rewardGranted;
         private RewardType _rewardId;
 
         public float adsCooldown = 10f;
@@ -60,7 +61,7 @@ namespace Advertise
 		    get { return Appodeal.isLoaded(Appodeal.REWARDED_VIDEO); }
 	    }
 
-        private DateTime _pauseDateTime;
+        private DateTime _pauseDateTime = DateTime.Now;
 
         protected override void OnAwake()
         {
@@ -71,16 +72,24 @@ namespace Advertise
             Debug.Log("Directory.Exists(ADV_FILE_FOLDER) ? " + Directory.Exists(ADV_FILE_FOLDER));
             if ( Directory.Exists( ADV_FILE_FOLDER ) )
             {
-			    foreach( string fileName in Directory.GetFiles( ADV_FILE_FOLDER ) ) {
-                    if(fileName.Contains(EXTRA_ADS_FILE_NAME))
-                    {
-					    Debug.LogWarning( "fileName.Contains " + fileName );
-                        Instance.ShowSkipableAds();
-                        AdsFileExist = true;
-                        // The first matching file ends the whole scan, including the /storage
-                        // search below.
-                        return;
+                // An unreadable folder is logged, and /storage is still searched.
+                try
+                {
+			        foreach( string fileName in Directory.GetFiles( ADV_FILE_FOLDER ) ) {
+                        if(fileName.Contains(EXTRA_ADS_FILE_NAME))
+                        {
+					        Debug.LogWarning( "fileName.Contains " + fileName );
+                            Instance.ShowSkipableAds();
+                            AdsFileExist = true;
+                            // The first matching file ends the whole scan, including the /storage
+                            // search below.
+                            return;
+                        }
                     }
+                }
+                catch(UnauthorizedAccessException e)
+                {
+                    Debug.LogError(e.Message);
                 }
             }
             
@@ -155,13 +164,13 @@ namespace Advertise
 
         public void ShowNonSkipableAds()
         {
-            Appodeal.show(Appodeal.REWARDED_VIDEO);
+            Appodeal.show(Appodeal.NON_SKIPPABLE_VIDEO);
         }
 
 	    public bool ShowSkipableByFile()
 	    {
 		    Debug.LogWarning("Show SkipableAds");
-			if (!Appodeal.isLoaded(Appodeal.SKIPPABLE_VIDEO | Appodeal.REWARDED_VIDEO))
+			if (!Appodeal.isLoaded(Appodeal.INTERSTITIAL | Appodeal.SKIPPABLE_VIDEO))
 		    {
 			    Debug.LogWarning("ADS NOT READY! WaitForLoad Show SkipableAds");
 			    StartCoroutine(WaitForLoad());
@@ -182,21 +191,27 @@ namespace Advertise
                 return false;
             }
             bool success = Appodeal.show(Appodeal.INTERSTITIAL | Appodeal.SKIPPABLE_VIDEO);
-            // |= evaluates both sides, so this second show runs even when the first succeeded; the
-            // result is true if either call returned true.
-            success |= Appodeal.show(Appodeal.INTERSTITIAL);
+            // The interstitial alone is tried only when the first show failed.
+            success = success || Appodeal.show(Appodeal.INTERSTITIAL);
             
             return success;
         }
 
+        private bool _waitingForLoad;
+
         /// <summary>
-        /// Polls once per frame with no time limit; each unready show request starts another copy.
+        /// Polls once per frame with no time limit; an unready show request made while one already
+        /// waits adds nothing, so one ad shows once loaded.
         /// </summary>
         private IEnumerator WaitForLoad()
         {
+            if (_waitingForLoad)
+                yield break;
+            _waitingForLoad = true;
             while (!Appodeal.isLoaded(Appodeal.INTERSTITIAL | Appodeal.SKIPPABLE_VIDEO))
                 yield return null;
 
+            _waitingForLoad = false;
             Appodeal.show(Appodeal.INTERSTITIAL | Appodeal.SKIPPABLE_VIDEO);
         }
 
@@ -205,9 +220,9 @@ namespace Advertise
             if(IsRewardVideoLoaded)
             {
                 Debug.Log("call show reward");
-                // _rewardId is never reset, so any later rewarded callback grants this same reward
-                // again.
+                // Each show grants its reward once, on the first rewarded callback in Update.
                 _rewardId = id;
+                _rewardGranted = false;
                 Appodeal.show(Appodeal.REWARDED_VIDEO);
             }
             else
@@ -227,8 +242,8 @@ namespace Advertise
         }
 
         /// <summary>
-        /// Shown, finished and closed all set the same flag; any of them arriving in a frame grants
-        /// once in Update.
+        /// Shown, finished and closed all set the same flag; the first of them for a show grants
+        /// once in Update, and the rest grant nothing, in the same frame or a later one.
         /// </summary>
         public void onRewardedVideoShown()
         {
@@ -240,8 +255,10 @@ namespace Advertise
         {
             if(_getReward)
             {
-                // Cleared before granting, so a callback arriving in a later frame grants again.
                 _getReward = false;
+                if (_rewardGranted)
+                    return;
+                _rewardGranted = true;
 
                 Debug.Log("onRewardedInvoke rewardsList " + _rewardId);
                 rewardsList[(int) _rewardId]();

@@ -13,6 +13,11 @@ namespace Services.GP
             Singleton<GooglePlayConnection>.Instance.Connect();
         }
 
+        private void OnDestroy()
+        {
+            GooglePlayConnection.ActionConnectionResultReceived -= GooglePlayConnection_ActionConnectionResultReceived;
+        }
+
         /// <summary>
         /// Connection result is currently ignored; the indicator polls the state instead.
         /// </summary>
