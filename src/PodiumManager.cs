@@ -30,7 +30,7 @@ public class PodiumManager : MonoBehaviour
     {
         _actualTank = num;
         for (int i = 0; i < _tanks.Length; i++)
-            _tanks[i].SetActive((i == num) ? true : false);
+            _tanks[i].SetActive(i == num);
 
         // Each tank switch resets the target to 125 degrees, so a newly shown tank turns to the
         // same pose.

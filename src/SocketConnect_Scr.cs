@@ -168,13 +168,13 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         CreatingTank(_tankType, 11, true, true, false, false);
         _scriptsDict[11].ReturnToStart();
 
-        CreatingTank((byte)UnityEngine.Random.Range(0, 3), 22, false, true, true, false);
+        CreatingTank(UnityEngine.Random.Range(0, 3), 22, false, true, true, false);
         _scriptsDict[22].ReturnToStart();
 
-        CreatingTank((byte)UnityEngine.Random.Range(0, 3), 33, false, true, true, false);
+        CreatingTank(UnityEngine.Random.Range(0, 3), 33, false, true, true, false);
         _scriptsDict[33].ReturnToStart();
 
-        CreatingTank((byte)UnityEngine.Random.Range(0, 3), 44, false, true, true, false);
+        CreatingTank(UnityEngine.Random.Range(0, 3), 44, false, true, true, false);
         _scriptsDict[44].ReturnToStart();
 
         stat = GameObject.FindGameObjectWithTag("Statistic");
@@ -279,7 +279,7 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
             int lastPos = 0;
             for (int i = 0; i < recieved; i++)
             {
-                if (cachedBytes[i] == (byte) 10)
+                if (cachedBytes[i] == 10)
                 {
                     int newSize = i - lastPos;
                     if (_skipUntilNewline)
@@ -782,11 +782,11 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
                 InputAxisX = GetShortBytes(arrBytes, 30 + offset),                // 2
                 InputAxisY = GetShortBytes(arrBytes, 32 + offset),                // 2
                 Type = arrBytes[34 + offset],                                     // 1
-                IsShoot = (arrBytes[35 + offset] == (byte)1) ? true : false,      // 1
-                IsDie = (arrBytes[36 + offset] == (byte)1) ? true : false,        // 1
-                IsGhost = (arrBytes[37 + offset] == (byte)1) ? true : false,       // 1
+                IsShoot = arrBytes[35 + offset] == 1,                             // 1
+                IsDie = arrBytes[36 + offset] == 1,                               // 1
+                IsGhost = arrBytes[37 + offset] == 1,                             // 1
                 PowerUpType = arrBytes[38 + offset],                              // 1
-                IsPowerUp = (arrBytes[39 + offset] == (byte)1) ? true : false     // 1
+                IsPowerUp = arrBytes[39 + offset] == 1                            // 1
             };
             return obj;
         }

@@ -297,7 +297,7 @@ public class Tank_Scr : TankMain_Scr
         _selfRB.velocity = _bufferVector / _accuracyValue;
 
         _bufferVector = new Vector3(masterObject.AngularVelocityX, masterObject.AngularVelocityY, masterObject.AngularVelocityZ);
-        _selfRB.angularVelocity = (Vector3)_bufferVector / _accuracyValue;
+        _selfRB.angularVelocity = _bufferVector / _accuracyValue;
 
         _bufferVector = new Vector3(masterObject.TargetPositionX, masterObject.TargetPositionY, masterObject.TargetPositionZ);
         _targetTrans.position = _bufferVector / _accuracyValue;

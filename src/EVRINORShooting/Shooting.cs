@@ -343,7 +343,7 @@ namespace EVRINORShooting
                 //if it`s not hit the wall
                 if (Time.time - startTime < _lifeTime)
                 {
-                    bufferGO = GameObject.Instantiate(_explosionPref, hit.point, Quaternion.LookRotation(hit.normal)) as GameObject;
+                    bufferGO = GameObject.Instantiate(_explosionPref, hit.point, Quaternion.LookRotation(hit.normal));
                     GameObject.Destroy(bufferGO, _explLifeTime);
 
                     // Hits on objects tagged "Shield" explode but deal no damage.
