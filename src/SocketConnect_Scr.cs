@@ -394,8 +394,7 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         {
             _accountID = bytesToLong(GetAccountID(cmdData));
             Debug.Log("Your accountID = " + _accountID);
-            Encoding _uTF8 = Encoding.UTF8;
-            SendStartGame(longToBytes(_accountID), _uTF8.GetBytes(_deviceID));
+            SendStartGame(longToBytes(_accountID), Encoding.UTF8.GetBytes(_deviceID));
         }
         else if (inputCommand == 3 /* GetConnected */)
         {
@@ -406,8 +405,7 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
                 UnityThreadHelper.Dispatcher.Dispatch(
                         () =>
                         {
-                            Encoding _uTF8 = Encoding.UTF8;
-                            StartCoroutine(SendAfter(longToBytes(_accountID), _uTF8.GetBytes(_deviceID), 0.2f));
+                            StartCoroutine(SendAfter(longToBytes(_accountID), Encoding.UTF8.GetBytes(_deviceID), 0.2f));
                         });
             }
             else
@@ -521,19 +519,18 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
 
     public void Register()
     {
-        Encoding _uTF8 = Encoding.UTF8;
         string _username = "UserName";
-        byte[] _usernameBytes = _uTF8.GetBytes(_username);
+        byte[] _usernameBytes = Encoding.UTF8.GetBytes(_username);
 
         int _randValue = UnityEngine.Random.Range(0, 100);
         int _rand2Value = UnityEngine.Random.Range(0, 100);
         int _rand3Value = UnityEngine.Random.Range(0, 100);
         int _rand4Value = UnityEngine.Random.Range(0, 100);
         string _userAcc = "UserAcc" + _randValue + "_" + _rand2Value + "_" + _rand3Value + "_" + _rand4Value;
-        byte[] _userAccBytes = _uTF8.GetBytes(_userAcc);
+        byte[] _userAccBytes = Encoding.UTF8.GetBytes(_userAcc);
 
         string _info = "UserInfo";
-        byte[] _infoBytes = _uTF8.GetBytes(_info);
+        byte[] _infoBytes = Encoding.UTF8.GetBytes(_info);
         byte[] _infoSizeBytes = shortToBytes((short)_infoBytes.Length);
 
         int _arrayCount = (2) + (_usernameBytes.Length) + (1) + (_userAccBytes.Length) +
@@ -626,9 +623,8 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         mStream.Write(_roomIDBytes, 0, _roomIDBytes.Length);
         mStream.WriteByte(ID);
 
-        Encoding _uTF8 = Encoding.UTF8;
-        mStream.WriteByte((byte)_uTF8.GetBytes(_deviceID).Length);
-        mStream.Write(_uTF8.GetBytes(_deviceID), 0, _uTF8.GetBytes(_deviceID).Length);
+        mStream.WriteByte((byte)Encoding.UTF8.GetBytes(_deviceID).Length);
+        mStream.Write(Encoding.UTF8.GetBytes(_deviceID), 0, Encoding.UTF8.GetBytes(_deviceID).Length);
 
         mStream.Write(_playerIDBytes, 0, _playerIDBytes.Length);
         mStream.Write(bytesArray, 0, bytesArray.Length);

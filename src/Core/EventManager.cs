@@ -36,20 +36,18 @@ namespace Core
         /// </summary>
         public void RaiseBotKillBot(string trackID, string killerID, string victimID)
         {
-            string scene = "Scene";
-            string bot = "Bot";
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
             Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
-            dictionary.Add("action", bot);
+            dictionary.Add("action", "Bot");
             dictionary.Add("label", "BotKilledBotOnTrack " + trackID);
-            dictionary2.Add("action", bot);
+            dictionary2.Add("action", "Bot");
             dictionary2.Add("label", "BotInTankKilledBot " + killerID);
-            dictionary3.Add("action", bot);
+            dictionary3.Add("action", "Bot");
             dictionary3.Add("label", "BotKilledBotInTank " + victimID);
-            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent(scene, dictionary);
-            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent(scene, dictionary2);
-            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent(scene, dictionary3);
+            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", dictionary);
+            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", dictionary2);
+            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", dictionary3);
         }
 
         public void RaiseBotKillPlayer(string trackID, string botID, string playerID)
