@@ -615,9 +615,9 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         bytesArray = mStream_player.GetBuffer();
 
         byte[] _roomIDBytes = longToBytes(_roomID);
-        byte[] _playerIDBytes = shortToBytes((short)bytesArray.Length);
+        byte[] _dataSizeBytes = shortToBytes((short)bytesArray.Length);
 
-        MemoryStream mStream = new MemoryStream((1) + (_roomIDBytes.Length) + (1) + (_playerIDBytes.Length) + (bytesArray.Length));
+        MemoryStream mStream = new MemoryStream((1) + (_roomIDBytes.Length) + (1) + (_dataSizeBytes.Length) + (bytesArray.Length));
 
         mStream.WriteByte(1);
         mStream.Write(_roomIDBytes, 0, _roomIDBytes.Length);
@@ -626,7 +626,7 @@ public class SocketConnect_Scr : SingletonMonoBehaviour<SocketConnect_Scr>
         mStream.WriteByte((byte)Encoding.UTF8.GetBytes(_deviceID).Length);
         mStream.Write(Encoding.UTF8.GetBytes(_deviceID), 0, Encoding.UTF8.GetBytes(_deviceID).Length);
 
-        mStream.Write(_playerIDBytes, 0, _playerIDBytes.Length);
+        mStream.Write(_dataSizeBytes, 0, _dataSizeBytes.Length);
         mStream.Write(bytesArray, 0, bytesArray.Length);
         mStream.Close();
 

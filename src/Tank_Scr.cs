@@ -91,7 +91,7 @@ public class Tank_Scr : TankMain_Scr
     /// Place is 1 plus the number of other tanks that have passed more checkpoints; tanks with the
     /// same count share a place.
     /// </summary>
-    int Sort()
+    int GetPlace()
     {
         int count = 1;
         foreach (KeyValuePair<byte, GameObject> player in SocketConnect_Scr._tanksDict)
@@ -109,7 +109,7 @@ public class Tank_Scr : TankMain_Scr
         if (!_isPlayer)
             return;
         if (progressTest != null)
-            progressTest.text = string.Format("{0}/4", Sort());
+            progressTest.text = string.Format("{0}/4", GetPlace());
         else
             progressTest = GameObject.FindGameObjectWithTag("ProgressText").GetComponent<Text>();
     }

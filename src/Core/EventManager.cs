@@ -36,18 +36,18 @@ namespace Core
         /// </summary>
         public void RaiseBotKillBot(string trackID, string killerID, string victimID)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-            Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
-            dictionary.Add("action", "Bot");
-            dictionary.Add("label", "BotKilledBotOnTrack " + trackID);
-            dictionary2.Add("action", "Bot");
-            dictionary2.Add("label", "BotInTankKilledBot " + killerID);
-            dictionary3.Add("action", "Bot");
-            dictionary3.Add("label", "BotKilledBotInTank " + victimID);
-            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", dictionary);
-            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", dictionary2);
-            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", dictionary3);
+            Dictionary<string, string> trackParams = new Dictionary<string, string>();
+            Dictionary<string, string> killerParams = new Dictionary<string, string>();
+            Dictionary<string, string> victimParams = new Dictionary<string, string>();
+            trackParams.Add("action", "Bot");
+            trackParams.Add("label", "BotKilledBotOnTrack " + trackID);
+            killerParams.Add("action", "Bot");
+            killerParams.Add("label", "BotInTankKilledBot " + killerID);
+            victimParams.Add("action", "Bot");
+            victimParams.Add("label", "BotKilledBotInTank " + victimID);
+            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", trackParams);
+            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", killerParams);
+            SingletonMonoBehaviour<AnalyticsController>.Instance.LogEvent("Scene", victimParams);
         }
 
         public void RaiseBotKillPlayer(string trackID, string botID, string playerID)

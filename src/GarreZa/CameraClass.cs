@@ -46,11 +46,11 @@ namespace GarreZa
         {
             try
             {
-                TextAsset TA = Resources.Load<TextAsset>("Tank" + classOfTank + "CamParams");
-                CamParams cameraCache = JsonConvert.DeserializeObject<CamParams>(TA.text);
-                _speed = cameraCache.Speed;
-                _offSetPos = new Vector3(cameraCache.OffSetPosX, cameraCache.OffSetPosY, cameraCache.OffSetPosZ);
-                _offSetRot = new Vector3(cameraCache.OffSetRotX, cameraCache.OffSetRotY, cameraCache.OffSetRotZ);
+                TextAsset camParams = Resources.Load<TextAsset>("Tank" + classOfTank + "CamParams");
+                CamParams deserializeParams = JsonConvert.DeserializeObject<CamParams>(camParams.text);
+                _speed = deserializeParams.Speed;
+                _offSetPos = new Vector3(deserializeParams.OffSetPosX, deserializeParams.OffSetPosY, deserializeParams.OffSetPosZ);
+                _offSetRot = new Vector3(deserializeParams.OffSetRotX, deserializeParams.OffSetRotY, deserializeParams.OffSetRotZ);
             }
             catch (Exception e)
             {
