@@ -26,7 +26,7 @@ public class Bot_Scr : MonoBehaviour
     [SerializeField]
     private float _sensRight = 5;
     private const float MAX_STUCK_TIME = 6;
-    private readonly float STUCK_VELOCITY = 0.010000001f;
+    private readonly float STUCK_VELOCITY = 0.1f * 0.1f;
     private const float POWER_UP_TIME = 6;
     private float powerUpTimer;
 

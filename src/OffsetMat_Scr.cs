@@ -23,8 +23,8 @@ public class OffsetMat_Scr : MonoBehaviour
         StartCoroutine(SetOffset());
     }
     /// <summary>
-    /// After a wait, the texture is shifted right by _offsetLength five times, then reset to zero;
-    /// the counter then becomes 1, so after the first cycle only four shifts come before each
+    /// After a wait, the texture is shifted right by _offsetLength six times, then reset to zero;
+    /// the counter then becomes 1, so after the first cycle only five shifts come before each
     /// reset.
     /// </summary>
     private IEnumerator SetOffset()
